@@ -1,0 +1,8 @@
+using UnityEditor.Modules;
+
+namespace UnityEditor.Lumin
+{
+    internal class LuminCompilationExtension : DefaultCompilationExtension
+    {
+    }
+}
