@@ -54,6 +54,7 @@ namespace UnityEditor.Lumin
 
         void InitializeTasks()
         {
+            _Runner.AddNextTask(new DebugBuildStateTask());
             _Runner.AddNextTask(new VerifyMLSDKTask());
             _Runner.AddNextTask(new VerifyPackageName());
             _Runner.AddNextTask(new VerifyDeviceTask());
@@ -62,6 +63,7 @@ namespace UnityEditor.Lumin
             _Runner.AddNextTask(new BundlePluginsTask());
             _Runner.AddNextTask(new CopyResourcesTask());
             _Runner.AddNextTask(new GenerateIconTask());
+            _Runner.AddNextTask(new ExtractPlatformRequirementsTask());
             _Runner.AddNextTask(new PackageBuildTask());
             _Runner.AddNextTask(new DeployBuildTask());
         }

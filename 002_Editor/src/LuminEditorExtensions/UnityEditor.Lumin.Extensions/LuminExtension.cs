@@ -50,6 +50,8 @@ namespace UnityEditor.Lumin
             return GetOrCreate<global::UnityEditor.Lumin.LuminPreferenceWindowExtension, IPreferenceWindowExtension>(ref preferenceWindowExtension);
         }
 
+        public override IDevice CreateDevice(string id) => new LuminDevice();
+
         TIface GetOrCreate<TClass, TIface>(ref TClass localStorage) where TClass : TIface, new()
         {
             if (localStorage == null)

@@ -1,9 +1,7 @@
 using UnityEditor.Modules;
 using UnityEditor.Lumin.PostProcessor;
 using UnityEditor.Lumin.Utils;
-using UnityEditor.UIElements;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 namespace UnityEditor.Lumin.Extensions
 {

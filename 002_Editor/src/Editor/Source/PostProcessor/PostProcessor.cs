@@ -3,13 +3,9 @@ using UnityEditor;
 using Unity.BuildSystem.NativeProgram;
 using UnityEngine;
 using UnityEditor.Lumin;
-using UnityEditor.Macros;
 using System.Collections.Generic;
 using System.IO;
-using Unity.BuildSystem.Lumin;
-using UnityEditor.Build.Player;
 using UnityEditor.Build.Reporting;
-using UnityEditor.Lumin.Utils.ManifestValidator;
 using UnityEditor.Lumin.PostProcessor.Tasks;
 
 namespace UnityEditor.Lumin.PostProcessor

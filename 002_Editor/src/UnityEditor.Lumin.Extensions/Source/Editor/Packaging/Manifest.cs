@@ -106,7 +106,7 @@ namespace UnityEditor.Lumin.Packaging.Manifest
         public XNode ToManifestXML()
         {
             return new XElement("manifest",
-                new XAttribute(XNamespace.Xmlns + "ml", "melrenix"),
+                new XAttribute(XNamespace.Xmlns + "ml", "magicleap"),
                 ManifestBuilder.CreateAttribute("package", PackageName),
                 ManifestBuilder.CreateAttribute("version_code", VersionCode),
                 ManifestBuilder.CreateAttribute("version_name", VersionName),

@@ -1,0 +1,8 @@
+namespace UnityEditor.Lumin
+{
+    public enum LuminBuildVariation
+    {
+        Debug,
+        Release,
+    }
+}
