@@ -9,7 +9,7 @@ namespace UnityEditor
 {
     public enum BuildTarget { NoTarget = -2, iOS = 9, Lumin = 39 }
 
-    public enum BuildTargetGroup { Unknown = 0, iOS = 4, Lumin = 28 }
+    public enum BuildTargetGroup { Lumin = 28 }
 
     [Flags]
     public enum BuildOptions

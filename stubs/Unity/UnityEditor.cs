@@ -49,21 +49,25 @@ namespace UnityEditor
             Console.WriteLine(text);
         }
 
+        /// The user's next action on an enabled control with this label, if one was queued.
+        internal static string Take(string label) =>
+            disabled == 0 && s_Input.TryGetValue(label, out var queue) && queue.Count > 0 ? queue.Dequeue() : null;
+
         internal static T Control<T>(string label, T value, Func<string, T> parse)
         {
             label ??= s_LastLabel;
-            if (disabled == 0 && s_Input.TryGetValue(label, out var queue) && queue.Count > 0)
+            if (Take(label) is string input)
             {
-                var input = parse(queue.Dequeue());
-                changed |= !Equals(input, value);
-                value = input;
+                var typed = parse(input);
+                changed |= !Equals(typed, value);
+                value = typed;
             }
             Console.WriteLine($"{label}: {value}");
             return value;
         }
     }
 
-    public enum MessageType { None, Info, Warning, Error }
+    public enum MessageType { Info, Warning, Error }
 
     public static class EditorStyles
     {
@@ -131,7 +135,7 @@ namespace UnityEditor
         public static bool DisplayDialog(string title, string message, string ok, string cancel = "")
         {
             Console.WriteLine($"[{title}] {message}");
-            return EditorHost.Control(title, true, bool.Parse);
+            return EditorHost.Take(title) is string answer ? bool.Parse(answer) : true;
         }
 
         public static void DisplayProgressBar(string title, string info, float progress) => Console.WriteLine($"{progress:P0} {title}: {info}");

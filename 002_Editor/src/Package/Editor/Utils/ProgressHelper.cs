@@ -20,7 +20,7 @@ namespace UnityEditor.Lumin.Utils
 
         public void Show(string title, string info)
         {
-            EditorUtility.DisplayProgressBar(title, info, _Steps == 0 ? 0f : (float)_Step / _Steps);
+            EditorUtility.DisplayProgressBar(title, info, (float)_Step / _Steps);
         }
     }
 }
