@@ -1,6 +1,7 @@
 // The start: plays the Unity Editor's part, and no more, so that the Lumin platform module can be used from
-// the command line:  dotnet run --project example -- <Unity project folder> [Label=value ...] [--run]
-// Label=value is what the user types, ticks or picks in the control of that label; --run is Build and Run.
+// the command line:  dotnet run --project example -- <Unity project folder> [Label=value ...] [--run] [--source-build]
+// Label=value is what the user types, ticks or picks in the control of that label; --run is Build and Run;
+// --source-build plays an Editor built from source. The project's settings are kept in Library/EditorSettings.txt.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,7 +13,7 @@ using UnityEngine;
 
 if (args.Length == 0 || !Directory.Exists(args[0]))
 {
-    Console.Error.WriteLine("usage: Example <Unity project folder> [Label=value ...] [--run]");
+    Console.Error.WriteLine("usage: Example <Unity project folder> [Label=value ...] [--run] [--source-build]");
     return 2;
 }
 
@@ -23,9 +24,13 @@ EditorHost.playbackEngineDirectory = Path.Combine(repository, "stubs", "LuminPla
 foreach (var input in args.Skip(1).Where(a => a.Contains('=')))
     EditorHost.Queue(input.Substring(0, input.IndexOf('=')), input.Substring(input.IndexOf('=') + 1));
 bool run = args.Contains("--run");
+EditorHost.sourceBuild = args.Contains("--source-build");
 
-// The Editor works in the project root and creates the platform module that the Lumin assembly holds.
+// The Editor works in the project root, with the settings it kept there, and creates the platform module that the Lumin assembly holds.
 Directory.SetCurrentDirectory(args[0]);
+var settings = Path.GetFullPath(Path.Combine("Library", "EditorSettings.txt"));
+EditorHost.LoadSettings(settings);
+AppDomain.CurrentDomain.ProcessExit += (sender, e) => EditorHost.SaveSettings(settings);
 var moduleType = Assembly.Load("UnityEditor.Lumin").GetTypes().Single(t => typeof(DefaultPlatformSupportModule).IsAssignableFrom(t));
 var module = (DefaultPlatformSupportModule)Activator.CreateInstance(moduleType);
 Console.WriteLine($"== Platform module {module.TargetName}, scripting backends: {string.Join(", ", module.CreateScriptingImplementations().Supported())}");

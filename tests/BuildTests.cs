@@ -136,16 +136,20 @@ namespace UnityEditor.Lumin.Tests
             Assert.False(Directory.Exists(unpackaged));
         }
 
-        [Fact]
-        public void BuildAndRunInstallsAndLaunchesOnTheDevice()
+        [Theory]
+        [InlineData(false, "")]
+        [InlineData(true, " waiting for the debugger on port 10123")]
+        public void BuildAndRunInstallsAndLaunchesOnTheDevice(bool launchWithDebugger, string waiting)
         {
             var device = Path.Combine(Project, "Device");
             Environment.SetEnvironmentVariable("MLDB_DEVICE_DIR", device);
+            UserBuildSettings.launchWithDebugger = launchWithDebugger;
+            UserBuildSettings.debugPort = 10123;
 
             Build(BuildOptions.AutoRunPlayer);
 
             Assert.True(File.Exists(Path.Combine(device, Identifier + ".mpk")));
-            Assert.Equal(Identifier, File.ReadAllText(Path.Combine(device, "launches.log")).Trim());
+            Assert.Equal(Identifier + waiting, File.ReadAllText(Path.Combine(device, "launches.log")).Trim());
         }
 
         [Theory]

@@ -1,10 +1,12 @@
 // Stand-in for the Unity Editor API (the host program, not rebuilt): the members the Lumin sources call.
-// Settings live in memory for the process; each IMGUI control prints `label: value` and returns the value
+// Settings live in memory for the process, and a host may keep them in a project's file between runs
+// (EditorHost.LoadSettings/SaveSettings); each IMGUI control prints `label: value` and returns the value
 // it was given, unless the host queued what the user does with it (EditorHost.Queue).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace UnityEditor
@@ -43,6 +45,41 @@ namespace UnityEditor
             vrEnabledDevices.Clear();
         }
 
+        /// The settings kept besides EditorPrefs and the platform settings: static fields and properties.
+        static IEnumerable<MemberInfo> KeptMembers() => new MemberInfo[]
+        {
+            typeof(EditorUserBuildSettings).GetField(nameof(EditorUserBuildSettings.development)),
+            typeof(PlayerSettings).GetProperty(nameof(PlayerSettings.productName)),
+            typeof(PlayerSettings).GetProperty(nameof(PlayerSettings.applicationIdentifier)),
+        }.Concat(typeof(PlayerSettings.Lumin).GetFields());
+
+        /// Writes the project's settings to a plain text file, one `kind<TAB>name<TAB>value` line each.
+        public static void SaveSettings(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, EditorPrefs.s_Values.Select(p => $"EditorPrefs\t{p.Key}\t{p.Value}")
+                .Concat(EditorUserBuildSettings.s_Values.Select(p => $"PlatformSettings\t{p.Key}\t{p.Value}"))
+                .Concat(KeptMembers().Select(m => $"{m.DeclaringType.Name}\t{m.Name}\t{(m is FieldInfo f ? f.GetValue(null) : ((PropertyInfo)m).GetValue(null))}")));
+        }
+
+        /// Reads what SaveSettings wrote, if the file is there, as the Editor does when it opens a project.
+        public static void LoadSettings(string path)
+        {
+            var members = KeptMembers().ToDictionary(m => m.DeclaringType.Name + "\t" + m.Name);
+            foreach (var line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
+            {
+                var parts = line.Split('\t', 3);
+                if (parts[0] == "EditorPrefs")
+                    EditorPrefs.s_Values[parts[1]] = parts[2];
+                else if (parts[0] == "PlatformSettings")
+                    EditorUserBuildSettings.s_Values[parts[1]] = parts[2];
+                else if (members[parts[0] + "\t" + parts[1]] is FieldInfo field)
+                    field.SetValue(null, Convert.ChangeType(parts[2], field.FieldType));
+                else
+                    ((PropertyInfo)members[parts[0] + "\t" + parts[1]]).SetValue(null, parts[2]);
+            }
+        }
+
         internal static void Label(string text)
         {
             s_LastLabel = text;
@@ -53,7 +90,7 @@ namespace UnityEditor
         internal static string Take(string label) =>
             disabled == 0 && s_Input.TryGetValue(label, out var queue) && queue.Count > 0 ? queue.Dequeue() : null;
 
-        internal static T Control<T>(string label, T value, Func<string, T> parse)
+        internal static T Control<T>(string label, T value, Func<string, T> parse, string choices = "")
         {
             label ??= s_LastLabel;
             if (Take(label) is string input)
@@ -62,7 +99,7 @@ namespace UnityEditor
                 changed |= !Equals(typed, value);
                 value = typed;
             }
-            Console.WriteLine($"{label}: {value}");
+            Console.WriteLine($"{label}: {value}{choices}");
             return value;
         }
     }
@@ -115,14 +152,14 @@ namespace UnityEditor
 
         public static string TextField(string text) => EditorHost.Control(null, text, s => s);
         public static string TextField(string label, string text) => EditorHost.Control(label, text, s => s);
-        public static int IntField(string label, int value) => EditorHost.Control(label, value, int.Parse);
+        public static int IntField(string label, int value) => EditorHost.Control(label, value, s => int.TryParse(s, out var typed) ? typed : value);
         public static int IntField(GUIContent label, int value) => IntField(label.text, value);
         public static bool Toggle(GUIContent label, bool value) => EditorHost.Control(label.text, value, bool.Parse);
 
         public static int Popup(GUIContent label, int selectedIndex, GUIContent[] displayedOptions)
         {
             var options = displayedOptions.Select(o => o.text).ToList();
-            var chosen = EditorHost.Control(label.text, options[selectedIndex], s => s);
+            var chosen = EditorHost.Control(label.text, options[selectedIndex], s => s, $" (of {string.Join(", ", options)})");
             return options.IndexOf(chosen);
         }
     }

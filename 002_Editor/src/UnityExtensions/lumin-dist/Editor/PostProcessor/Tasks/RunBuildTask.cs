@@ -16,7 +16,8 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
             Command.Run(install, null, $"{Name}: Unable to install {ctx.InstallPackageFile} on the device.", true);
 
             EmitProgressUpdate("Launching the application", 0.5f);
-            var launch = new ProcessStartInfo(ctx.SDK.Mldb.Path, $"launch {identifier}") { CreateNoWindow = true };
+            string debugger = UserBuildSettings.launchWithDebugger ? $"--wait-for-debugger {UserBuildSettings.debugPort} " : "";
+            var launch = new ProcessStartInfo(ctx.SDK.Mldb.Path, $"launch {debugger}{identifier}") { CreateNoWindow = true };
             Command.Run(launch, null, $"{Name}: Unable to launch {identifier} on the device.", true);
         }
 
