@@ -53,30 +53,33 @@ namespace UnityEditor
             typeof(PlayerSettings).GetProperty(nameof(PlayerSettings.applicationIdentifier)),
         }.Concat(typeof(PlayerSettings.Lumin).GetFields());
 
+        static string Key(MemberInfo member) => member.DeclaringType.Name + "\t" + member.Name;
+
         /// Writes the project's settings to a plain text file, one `kind<TAB>name<TAB>value` line each.
         public static void SaveSettings(string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllLines(path, EditorPrefs.s_Values.Select(p => $"EditorPrefs\t{p.Key}\t{p.Value}")
                 .Concat(EditorUserBuildSettings.s_Values.Select(p => $"PlatformSettings\t{p.Key}\t{p.Value}"))
-                .Concat(KeptMembers().Select(m => $"{m.DeclaringType.Name}\t{m.Name}\t{(m is FieldInfo f ? f.GetValue(null) : ((PropertyInfo)m).GetValue(null))}")));
+                .Concat(KeptMembers().Select(m => $"{Key(m)}\t{(m is FieldInfo f ? f.GetValue(null) : ((PropertyInfo)m).GetValue(null))}")));
         }
 
         /// Reads what SaveSettings wrote, if the file is there, as the Editor does when it opens a project.
         public static void LoadSettings(string path)
         {
-            var members = KeptMembers().ToDictionary(m => m.DeclaringType.Name + "\t" + m.Name);
+            var members = KeptMembers().ToDictionary(Key);
             foreach (var line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
             {
                 var parts = line.Split('\t', 3);
+                var member = members.GetValueOrDefault(parts[0] + "\t" + parts[1]);
                 if (parts[0] == "EditorPrefs")
                     EditorPrefs.s_Values[parts[1]] = parts[2];
                 else if (parts[0] == "PlatformSettings")
                     EditorUserBuildSettings.s_Values[parts[1]] = parts[2];
-                else if (members[parts[0] + "\t" + parts[1]] is FieldInfo field)
+                else if (member is FieldInfo field)
                     field.SetValue(null, Convert.ChangeType(parts[2], field.FieldType));
                 else
-                    ((PropertyInfo)members[parts[0] + "\t" + parts[1]]).SetValue(null, parts[2]);
+                    ((PropertyInfo)member).SetValue(null, parts[2]);
             }
         }
 
