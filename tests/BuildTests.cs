@@ -76,21 +76,26 @@ namespace UnityEditor.Lumin.Tests
             Assert.Equal(new[] { "Icon/Model", "Icon/Portal" }, component.Element("icon").Attributes().Select(a => a.Value));
         }
 
-        [Fact]
-        public void PutsThePrivilegesAndLevelOfUsedTypesIntoTheManifest()
+        [Theory]
+        [InlineData(false, "4", "CameraCapture LowLatencyLightwear WorldReconstruction")]
+        [InlineData(true, "2", "AudioCaptureMic LowLatencyLightwear")]
+        public void PutsThePrivilegesAndLevelOfUsedTypesIntoTheManifest(bool microphoneOnly, string level, string privileges)
         {
-            // A staged assembly references CameraUser; the scenes use MeshUser; nothing uses UnusedType.
+            // A staged assembly references CameraUser, or only the engine's Microphone; the scenes use MeshUser; nothing uses UnusedType.
             var managed = Path.Combine("Temp", "StagingArea", "Data", "Managed");
+            var engine = new PersistedAssemblyBuilder(new AssemblyName("UnityEngine"), typeof(object).Assembly);
+            var microphone = engine.DefineDynamicModule("UnityEngine").DefineType("UnityEngine.Microphone", TypeAttributes.Public).CreateType();
             var game = new PersistedAssemblyBuilder(new AssemblyName("Game"), typeof(object).Assembly);
-            game.DefineDynamicModule("Game").DefineType("Game.Player", TypeAttributes.Public, typeof(CameraUser)).CreateType();
+            game.DefineDynamicModule("Game").DefineType("Game.Player", TypeAttributes.Public, microphoneOnly ? microphone : typeof(CameraUser)).CreateType();
             Directory.CreateDirectory(managed);
             game.Save(Path.Combine(managed, "Game.dll"));
-            Write(Path.Combine(managed, "TypesInScenes.xml"), $"<Types><Type>{typeof(MeshUser).FullName}</Type></Types>");
+            if (!microphoneOnly)
+                Write(Path.Combine(managed, "TypesInScenes.xml"), $"<Types><Type>{typeof(MeshUser).FullName}</Type></Types>");
 
             var manifest = Manifest(Build());
 
-            Assert.Equal("4", (string)manifest.Element("application").Attribute(ML + "min_api_level"));
-            Assert.Equal(new[] { "CameraCapture", "LowLatencyLightwear", "WorldReconstruction" }, Privileges(manifest).OrderBy(p => p));
+            Assert.Equal(level, (string)manifest.Element("application").Attribute(ML + "min_api_level"));
+            Assert.Equal(privileges, string.Join(" ", Privileges(manifest).OrderBy(p => p)));
         }
 
         [Fact]

@@ -107,6 +107,14 @@ namespace UnityEditor.Lumin.Tests
             Assert.Equal((7, "2.1"), (PlayerSettings.Lumin.versionCode, PlayerSettings.Lumin.versionName));
             Assert.Equal(("Assets/Icon/Model", "Assets/Icon/Portal"), (PlayerSettings.Lumin.iconModelFolderPath, PlayerSettings.Lumin.iconPortalFolderPath));
             Assert.Equal((true, "app.cert"), (PlayerSettings.Lumin.signPackage, PlayerSettings.Lumin.certificatePath));
+
+            // Browsing and cancelling keeps the model folder and the certificate; Assets/ itself typed is "Assets".
+            EditorHost.Queue("...", "true");
+            EditorHost.Queue("Portal Folder", Application.dataPath);
+            settings.IconSectionGUI();
+            EditorHost.Queue("...", "true");
+            settings.PublishSectionGUI(0, 0, 0);
+            Assert.Equal(("Assets/Icon/Model", "Assets", "app.cert"), (PlayerSettings.Lumin.iconModelFolderPath, PlayerSettings.Lumin.iconPortalFolderPath, PlayerSettings.Lumin.certificatePath));
             var component = ManifestBuilder.CreateManifest(new PostProcessorContext()).Descendants("component").Single();
             Assert.Equal("channel", (string)component.Attribute(ML + "type"));
         }
@@ -193,6 +201,8 @@ namespace UnityEditor.Lumin.Tests
             Assert.Equal(Path.Combine(bin, "aarch64-linux-android-strip"), sdk.Toolchain.GetGCCToolPath("strip"));
             Assert.Equal(Path.Combine(Sdk, "lumin", "stl", "libc++", "lib", "libc++_shared.a"), sdk.Toolchain.GetPathForLibrary("c++_shared"));
             Assert.Null(sdk.Toolchain.GetPathForLibrary("c++_shared", SDK.BinaryType.SharedLibrary));
+            var windowsHost = (SDK)Activator.CreateInstance(typeof(SDK), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { SDK.HostType.Win64, Sdk }, null);
+            Assert.Equal(Path.Combine(Sdk, "lumin", "stl", "libc++", "lib", "libc++_shared.a"), windowsHost.Toolchain.GetPathForLibrary("c++_shared"));
 
             var withInternal = Directory.CreateDirectory(Path.Combine(Project, "SDK", ".metadata")).Parent.CreateSubdirectory("internal").Parent.FullName;
             Assert.Equal(Path.Combine(withInternal, "internal", "tools", "mldb", "mldb"), new SDK(withInternal).Internal.Mldb.Path);

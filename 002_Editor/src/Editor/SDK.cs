@@ -222,7 +222,7 @@ namespace UnityEditor.Lumin
                     foreach (var basename in basenames)
                     {
                         if ((basename & allowed) == 0) continue;
-                        var formattedName = System.IO.Path.ChangeExtension(string.Format("{0}{1}", (basename == BinaryType.StaticLibrary) ? "lib" : "", name), SDK.GetExtension(basename));
+                        var formattedName = System.IO.Path.ChangeExtension(string.Format("{0}{1}", (basename == BinaryType.StaticLibrary) ? "lib" : "", name), SDK.GetExtension(HostType.Linux64, basename));
                         var fullLibraryPath = PathHelper.Combine(path, formattedName);
                         if (PathHelper.Exists(fullLibraryPath))
                             yield return fullLibraryPath;

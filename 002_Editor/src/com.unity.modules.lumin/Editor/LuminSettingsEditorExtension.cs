@@ -1,3 +1,4 @@
+using System;
 using UnityEditor.Modules;
 using UnityEditor.Lumin.PostProcessor;
 using UnityEditor.Lumin.Utils;
@@ -58,12 +59,13 @@ namespace UnityEditor.Lumin.Extensions
             TextFieldWithEmpty("Icon Folder", DefaultFolderText, ref modelFolderPath);
             if (GUILayout.Button("...", GUILayout.Width(30)))
             {
-                modelFolderPath = EditorUtility.OpenFolderPanel("Icon Folder", "", "");
+                var selected = EditorUtility.OpenFolderPanel("Icon Folder", "", "");
+                if (!string.IsNullOrEmpty(selected)) modelFolderPath = selected;
             }
 
             if (PathHelper.ToPortablePath(modelFolderPath).StartsWith(Application.dataPath))
             {
-                modelFolderPath = PathHelper.ToPortablePath(PathHelper.Combine("Assets", modelFolderPath.Substring(Application.dataPath.Length + 1)));
+                modelFolderPath = PathHelper.ToPortablePath(PathHelper.Combine("Assets", modelFolderPath.Substring(Math.Min(Application.dataPath.Length + 1, modelFolderPath.Length))));
             }
 
             PlayerSettings.Lumin.iconModelFolderPath = modelFolderPath;
@@ -71,12 +73,13 @@ namespace UnityEditor.Lumin.Extensions
             TextFieldWithEmpty("Portal Folder", DefaultFolderText, ref portalFolderPath);
             if (GUILayout.Button("...", GUILayout.Width(30)))
             {
-                portalFolderPath = EditorUtility.OpenFolderPanel("Portal Folder", "", "");
+                var selected = EditorUtility.OpenFolderPanel("Portal Folder", "", "");
+                if (!string.IsNullOrEmpty(selected)) portalFolderPath = selected;
             }
 
             if (PathHelper.ToPortablePath(portalFolderPath).StartsWith(Application.dataPath))
             {
-                portalFolderPath = PathHelper.ToPortablePath(PathHelper.Combine("Assets", portalFolderPath.Substring(Application.dataPath.Length + 1)));
+                portalFolderPath = PathHelper.ToPortablePath(PathHelper.Combine("Assets", portalFolderPath.Substring(Math.Min(Application.dataPath.Length + 1, portalFolderPath.Length))));
             }
 
             PlayerSettings.Lumin.iconPortalFolderPath = portalFolderPath;
@@ -113,7 +116,8 @@ namespace UnityEditor.Lumin.Extensions
 
                     if (GUILayout.Button("...", GUILayout.Width(30)))
                     {
-                        certPath = EditorUtility.OpenFilePanelWithFilters("ML Certificate", certPath, new[] { "FileType", "cert" });
+                        var selected = EditorUtility.OpenFilePanelWithFilters("ML Certificate", certPath, new[] { "FileType", "cert" });
+                        if (!string.IsNullOrEmpty(selected)) certPath = selected;
                     }
                 }
 

@@ -58,7 +58,7 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
             // Set required permissions
             var permissions = kDefaultPermissions.Clone() as string[];
 
-            if (m_PrivilegeAttributes.Count() > 0)
+            if (m_PrivilegeAttributes.Count() > 0 || PrivilegesForEngineTypes(m_Checker).Any())
             {
                 permissions = permissions
                     .Concat(m_PrivilegeAttributes.SelectMany(a => a.Privileges))
