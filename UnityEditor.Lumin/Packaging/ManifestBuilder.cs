@@ -89,7 +89,7 @@ namespace UnityEditor.Lumin.Packaging
                 {
                     manifestElement.SetAttributeValue(ML + "package", PlayerSettings.GetApplicationIdentifier(BuildTargetGroup.Lumin));
                 }
-                var appElement = doc.Descendants("application").Select(node => node).SingleOrDefault();
+                var appElement = doc.Descendants("application").SingleOrDefault();
                 if (appElement != null)
                 {
                     appElement.SetAttributeValue(ML + "visible_name", PlayerSettings.productName);
@@ -102,7 +102,7 @@ namespace UnityEditor.Lumin.Packaging
                     {
                         int num = 0;
                         if (int.TryParse(element.Value, out num))
-                            element.Value = Math.Max((long)num, (long)ctx.PlatformAPILevel).ToString();
+                            element.Value = Math.Max(num, ctx.PlatformAPILevel).ToString();
                         else
                             element.Value = ctx.PlatformAPILevel.ToString();
                     }
@@ -120,7 +120,7 @@ namespace UnityEditor.Lumin.Packaging
                     componentElement.SetAttributeValue(ML + "visible_name", PlayerSettings.productName);
                     componentElement.SetAttributeValue(ML + "binary_name", "bin/Player.elf");
                     componentElement.SetAttributeValue(ML + "type", PlayerSettings.Lumin.isChannelApp ? Packaging.Manifest.ComponentType.channel : Packaging.Manifest.ComponentType.mldash);
-                    var iconElement = componentElement.Descendants("icon").Select(node => node).SingleOrDefault();
+                    var iconElement = componentElement.Descendants("icon").SingleOrDefault();
                     if (iconElement != null)
                     {
                         iconElement.SetAttributeValue(ML + "model_folder", "Icon/Model");

@@ -27,8 +27,7 @@ namespace UnityEditor.Lumin.Packaging.Mabu
 
         public string Run(Command.WaitingForProcessToExit cb)
         {
-            string mabuResponse = Command.Run(_Context.ToPSI(), cb, $"{_Task.Name}: Error running Mabu.", false);
-            return mabuResponse;
+            return Command.Run(_Context.ToPSI(), cb, $"{_Task.Name}: Error running Mabu.", false);
         }
 
         internal class Context : IMabuContext
@@ -69,35 +68,22 @@ namespace UnityEditor.Lumin.Packaging.Mabu
 
             internal IEnumerable<string> GetArguments()
             {
-                var target = $"-t {Target}";
-                yield return target;
+                yield return $"-t {Target}";
+                yield return $"\"{PackageFile}\"";
+                yield return $"-o \"{OutDir}\"";
+                yield return $"-m \"{ManifestFile}\"";
+                yield return "-v";
 
-                var pkgFile = $"\"{PackageFile}\"";
-                yield return pkgFile;
-
-                var output = $"-o \"{OutDir}\"";
-                yield return output;
-
-                var manifest = $"-m \"{ManifestFile}\"";
-                yield return manifest;
-
-                var verbose = "-v";
-                yield return verbose;
-
-                string certpath = CertPath;
                 if (PlayerSettings.Lumin.signPackage)
                 {
-                    var cert = $"-s \"{certpath}\"";
-                    yield return cert;
+                    yield return $"-s \"{CertPath}\"";
                 }
                 else
                 {
-                    var sign = "--allow-unsigned";
-                    yield return sign;
+                    yield return "--allow-unsigned";
                 }
 
-                var mlsdk = $"MLSDK=\"{SDK.Path}\"";
-                yield return mlsdk;
+                yield return $"MLSDK=\"{SDK.Path}\"";
             }
 
             public string Target
@@ -159,7 +145,7 @@ namespace UnityEditor.Lumin.Packaging.Mabu
 
             foreach (var v in Values)
             {
-                sb.AppendLine($"{"\t"}{v} \\");
+                sb.AppendLine($"\t{v} \\");
             }
 
             return sb.ToString();

@@ -37,11 +37,10 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 
             foreach (PluginDesc extension in PluginImporter.GetExtensionPlugins(buildTarget))
             {
-                string log = string.Format("Extension Info: {0} ({1})", extension.pluginPath, extension.architecture.ToString());
-                UnityEngine.Debug.Log(log);
+                UnityEngine.Debug.Log(string.Format("Extension Info: {0} ({1})", extension.pluginPath, extension.architecture.ToString()));
             } 
                         
-            // Copy the files affligned with target build platform
+            // Copy the files aligned with target build platform
             string destinationPluginsDirectory = PathHelper.Combine(ctx.StagingAreaData, "Plugins");
             Directory.CreateDirectory(destinationPluginsDirectory);
 

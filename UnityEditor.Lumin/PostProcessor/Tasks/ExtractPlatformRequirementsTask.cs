@@ -92,8 +92,7 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
             foreach (var type in GetAllTypes())
             {
                 var attributes = Attribute.GetCustomAttributes(type)
-                    .Select(a => a as T)
-                    .Where(a => a != null)
+                    .OfType<T>()
                     .ToList();
 
                 if (attributes.Count > 0)

@@ -27,15 +27,15 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
                 Directory.CreateDirectory(stagingArea);
             }
 
-            string newDir = Path.Combine(stagingArea, fileName);
+            string newFile = Path.Combine(stagingArea, fileName);
 
-            if(!File.Exists(newDir))
+            if(!File.Exists(newFile))
             {
-              FileUtil.CopyFileOrDirectory(originalPath, newDir);
+              FileUtil.CopyFileOrDirectory(originalPath, newFile);
             }
             else
             {
-                UnityEngine.Debug.Log("File already exists" + newDir);
+                UnityEngine.Debug.Log("File already exists" + newFile);
             }
         }
 
